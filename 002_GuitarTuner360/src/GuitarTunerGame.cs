@@ -349,7 +349,7 @@ namespace GuitarTuner360
 
             // The demo sample is read from disk at load time, so a missing file fails during
             // loading, not when the demo starts.
-            using (FileStream fs = File.Open("Content\\Sample.wav", FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (Stream fs = TitleContainer.OpenStream("Content\\Sample.wav"))
             {
                 _sampleAudio = PCMData.LoadWav(fs);
             }
