@@ -19,9 +19,14 @@ namespace DNA
         public InputManager InputManager = new InputManager();
         bool _secondaryLoaded;
 
+        /// <summary>
+        /// The console's 720p back buffer (ScreenModes.HD).
+        /// </summary>
         public DNAGame()
         {
             Graphics = new GraphicsDeviceManager(this);
+            Graphics.PreferredBackBufferWidth = 1280;
+            Graphics.PreferredBackBufferHeight = 720;
             Content.RootDirectory = "Content";
         }
 
@@ -81,8 +86,6 @@ namespace DNA
     {
         public TASGame(ScreenModes mode, string title)
         {
-            Graphics.PreferredBackBufferWidth = 1280;
-            Graphics.PreferredBackBufferHeight = 720;
             Window.Title = title;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Stubs;
@@ -49,6 +50,19 @@ namespace Tests
         public static T Get<T>(this object owner, string field)
         {
             return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Disposes the game but not the sound system: Game.Dispose shuts it down, and MonoGame does not
+        /// bring it back whole for the next game of the same process. The programs run one game a process.
+        /// </summary>
+        public static void Close(this Game game)
+        {
+            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+            object initialized = state.GetValue(null);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+            game.Dispose();
+            state.SetValue(null, initialized);
         }
 
         /// <summary>

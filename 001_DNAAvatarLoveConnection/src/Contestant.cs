@@ -5,7 +5,6 @@ using DNA.Drawing.Animation;
 using DNA.Timers;
 using DNA.Avatars;
 using DNA.Net;
-using DNA.Net.GamerServices;
 using DNA.Audio;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;

@@ -8,7 +8,6 @@ using DNA;
 using DNA.Avatars;
 using DNA.Timers;
 using DNA.Drawing;
-using DNA.Drawing.Particles;
 using DNA.Drawing.Animation;
 using DNA.Audio;
 

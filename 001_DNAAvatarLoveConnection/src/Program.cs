@@ -1,5 +1,4 @@
 using DNA;
-using DNA.Scene;
 using DNA.Avatars;
 using DNA.Drawing;
 using DNA.Reflection;

@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using DNA.Avatars;
 using DNA.Audio;
 using DNA.Drawing;
-using DNA.Drawing.Spatial;
 using DNA.Drawing.Animation;
-using DNA.Drawing.Particles;
 
 namespace DNA.AvatarLoveConnection
 {

@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using DNA.Drawing;
-using DNA.Drawing.Spatial;
 using DNA.Drawing.Animation;
-using DNA.Drawing.Particles;
 
 namespace DNA.AvatarLoveConnection
 {

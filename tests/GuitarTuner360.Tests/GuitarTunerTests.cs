@@ -32,7 +32,7 @@ namespace Tests
             {
                 dsp.Stop();
             }
-            _game.Dispose();
+            _game.Close();
             Console.SetOut(_console);
         }
 
