@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (SignedInGamer.SignedInGamers[i] == null)
                 {
-                    SignedInGamer.SignedInGamers.SignIn(new SignedInGamer(Environment.UserName, i));
+                    SignedInGamer.SignedInGamers.Add(new SignedInGamer(Environment.UserName, i));
                     return;
                 }
             }
@@ -136,7 +136,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             var gamer = SignedInGamers[playerIndex];
             if (gamer != null)
             {
-                SignedInGamers.SignOut(gamer);
+                SignedInGamers.Remove(gamer);
                 if (SignedOut != null)
                 {
                     SignedOut(null, new SignedOutEventArgs(gamer));
@@ -150,16 +150,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public SignedInGamer this[PlayerIndex index]
         {
             get { return Find(g => g.PlayerIndex == index); }
-        }
-
-        internal void SignIn(SignedInGamer gamer)
-        {
-            Add(gamer);
-        }
-
-        internal void SignOut(SignedInGamer gamer)
-        {
-            Remove(gamer);
         }
     }
 

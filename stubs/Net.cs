@@ -14,7 +14,6 @@ namespace Microsoft.Xna.Framework.Net
         None = 0,
         Reliable = 1,
         InOrder = 2,
-        ReliableInOrder = 3,
     }
 
     public enum NetworkSessionType
@@ -79,10 +78,7 @@ namespace Microsoft.Xna.Framework.Net
             : base(gamer.Gamertag, id)
         {
             _session = session;
-            SignedInGamer = gamer;
         }
-
-        public SignedInGamer SignedInGamer { get; private set; }
 
         public bool IsDataAvailable
         {
@@ -120,7 +116,7 @@ namespace Microsoft.Xna.Framework.Net
         }
     }
 
-    public class NetworkSession : IDisposable
+    public class NetworkSession
     {
         public List<LocalNetworkGamer> LocalGamers { get; } = new List<LocalNetworkGamer>();
 
@@ -143,15 +139,6 @@ namespace Microsoft.Xna.Framework.Net
                 }
             }
             return session;
-        }
-
-        public void Update()
-        {
-        }
-
-        public void Dispose()
-        {
-            LocalGamers.Clear();
         }
     }
 }

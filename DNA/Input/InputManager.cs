@@ -17,9 +17,6 @@ namespace DNA.Input
         }
 
         public bool A { get { return (_buttons & Buttons.A) != 0; } }
-        public bool B { get { return (_buttons & Buttons.B) != 0; } }
-        public bool X { get { return (_buttons & Buttons.X) != 0; } }
-        public bool Y { get { return (_buttons & Buttons.Y) != 0; } }
         public bool Back { get { return (_buttons & Buttons.Back) != 0; } }
         public bool Start { get { return (_buttons & Buttons.Start) != 0; } }
         public bool Up { get { return (_buttons & (Buttons.DPadUp | Buttons.LeftThumbstickUp)) != 0; } }
