@@ -240,6 +240,14 @@ namespace DNA.AvatarLoveConnection
         {
             if (this.Animations[(int)AnimLayers.Shared] == null || this.Animations[(int)AnimLayers.Shared].Finished)
             {
+                // A reaction lasts three clips; e.g. counts 1, 2, 3, then once the third has
+                // finished the count returns to 0 and the flag clears, so this pick is idle.
+                if (animCount > 2)
+                {
+                    animCount = 0;
+                    cheer = false;
+                    booo = false;
+                }
                 if (cheer)
                 {
                     animIndex = rand.Next(cheerAnimations.Length);
@@ -248,13 +256,6 @@ namespace DNA.AvatarLoveConnection
                     // before the next one is chosen.
                     player.PingPong = true;
                     animCount++;
-                    // A reaction lasts three clips; e.g. counts 1, 2, 3, then count returns to 0
-                    // and the flag clears, so the next pick is idle.
-                    if (animCount > 2)
-                    {
-                        animCount = 0;
-                        cheer = false;
-                    }
                 }
                 else if (booo)
                 {
@@ -262,11 +263,6 @@ namespace DNA.AvatarLoveConnection
                     AnimationPlayer player = this.Animations.Play(boooAnimations[animIndex], (int)AnimLayers.Shared);
                     player.PingPong = true;
                     animCount++;
-                    if (animCount > 2)
-                    {
-                        animCount = 0;
-                        booo = false;
-                    }
                 }
                 else
                 {

@@ -499,12 +499,13 @@ namespace GuitarTuner360
 
             try
             {
-                // If the microphone is gone at start, the in-game UI is not pushed, so the menu
-                // stays on top.
+                // If the microphone is gone at start, the tuner is hidden and the in-game UI is
+                // not pushed, so the menu stays on top.
                 _dsp.Start();
             }
             catch (NoMicrophoneConnectedException)
             {
+                ShowTuner = false;
                 return;
             }
 
@@ -591,7 +592,10 @@ namespace GuitarTuner360
 
                             StartDSP(_micProc);
                         }
-                        catch { }
+                        catch
+                        {
+                            ShowTuner = false;
+                        }
                     }
                     break;
 

@@ -184,7 +184,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AvatarsGestureAndMoveTheirLipsWhileTalking()
+        public void AvatarsGestureMoveTheirLipsWhileTalkingAndReactToAnAnswerForThreeClips()
         {
             StartShow();
             _game.Frames(2);
@@ -201,6 +201,30 @@ namespace Tests
             }
             Assert.True(hostMouths.Count > 1);
             Assert.True(playerMouths.Count > 1);
+
+            // An answer's cheer or boo lasts three clips, each with its face, then the gestures are idle.
+            _game.Frames(3);
+            int score;
+            Buttons button = Answer(true, out score);
+            _game.Press(score > 0 ? button : Answer(false));
+            var dummy = Contestants.First(c => c.Dummy);
+            var faces = dummy.Get<AvatarExpression[]>(dummy.cheer ? "cheerExpressions" : "boooExpressions");
+            var clip = dummy.Animations[(int)AnimLayers.Shared];
+            int clips = 0;
+            Assert.True(_game.Until(() =>
+            {
+                if (dummy.Animations[(int)AnimLayers.Shared] != clip)
+                {
+                    clip = dummy.Animations[(int)AnimLayers.Shared];
+                    clips++;
+                }
+                if (clips > 0 && clips < 4)
+                {
+                    Assert.Equal(faces[dummy.Get<int>("animIndex")], dummy.Expression);
+                }
+                return clips == 4;
+            }, 35));
+            Assert.False(dummy.cheer || dummy.booo);
         }
 
         [Fact]

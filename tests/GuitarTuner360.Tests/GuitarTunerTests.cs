@@ -152,8 +152,23 @@ namespace Tests
             Microphone.Default.Stop();
             Assert.True(_game.Until(() => Top == _game.Get<MenuScreen>("_mainMenu"), 2));
 
+            // Unplugged after the menu's check: ALSA can't open the stand-in without its recording.
+            string recording = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH")), "E2.raw");
+            File.Move(recording, recording + ".unplugged");
+            try
+            {
+                Choose(0);
+            }
+            finally
+            {
+                File.Move(recording + ".unplugged", recording);
+            }
+            Assert.Same(_game.Get<MenuScreen>("_mainMenu"), Top);
+            Assert.False(_game.Get<bool>("ShowTuner"));
+
             Choose(0);
             Assert.Same(Screen("inGameUIScreen"), Top);
+            Assert.True(_game.Until(() => LastTone.NoteName == "E", 3));
             SignedInGamer.SignOut(Microsoft.Xna.Framework.PlayerIndex.One);
             Assert.Same(Screen("StartScreen"), Top);
             Assert.False(_game.Get<bool>("ShowTuner"));

@@ -62,8 +62,8 @@ namespace DNA.Audio.SignalProcessing.Processors
         {
             base.Start(_microphone.SampleRate, 1);
             _microphone.BufferDuration = TimeSpan.FromMilliseconds(100);
-            _microphone.BufferReady += Microphone_BufferReady;
             _microphone.Start();
+            _microphone.BufferReady += Microphone_BufferReady;
         }
 
         void Microphone_BufferReady(object sender, EventArgs e)
