@@ -40,7 +40,7 @@ namespace DNA.Input
     {
         public readonly PlayerIndex PlayerIndex;
         public GamePadState CurrentState;
-        public GamePadState LastState;
+        Buttons _down;
 
         /// <summary>
         /// Buttons down now that were up in the last update.
@@ -54,9 +54,10 @@ namespace DNA.Input
 
         internal Buttons Update()
         {
-            LastState = CurrentState;
             CurrentState = Stubs.KeyboardController.GetState(PlayerIndex);
-            Buttons pressed = ControllerButtons.DownIn(CurrentState) & ~ControllerButtons.DownIn(LastState);
+            Buttons down = ControllerButtons.DownIn(CurrentState);
+            Buttons pressed = down & ~_down;
+            _down = down;
             PressedButtons = new ControllerButtons(pressed);
             return pressed;
         }
