@@ -115,8 +115,9 @@ namespace DNA.AvatarLoveConnection
 			inGameExpressions[7].LeftEyebrow = AvatarEyebrow.Raised;
 			inGameExpressions[7].RightEyebrow = AvatarEyebrow.Raised;
 			
-			// Sitting runs on channel 0; the random idle animations play on channel 1 above it.
-			Animations.Play("Sitting", 0);
+			// Sitting runs on the All layer; the random idle animations play on the Shared layer
+			// above it.
+			Animations.Play("Sitting", (int)AnimLayers.All);
 		}
 
 		#region announcements
@@ -309,13 +310,13 @@ namespace DNA.AvatarLoveConnection
 
 		private void AnimateCharacter()
 		{
-			// A new random idle starts on channel 1 whenever none is playing or the last one
+			// A new random idle starts on the Shared layer whenever none is playing or the last one
 			// finished.
-			if (Animations[1] == null || Animations[1].Finished)
+			if (Animations[(int)AnimLayers.Shared] == null || Animations[(int)AnimLayers.Shared].Finished)
 			{
 				animIndex = rand.Next(inGameAnimations.Length);
 
-				AnimationPlayer p = Animations.Play(inGameAnimations[animIndex], 1);
+				AnimationPlayer p = Animations.Play(inGameAnimations[animIndex], (int)AnimLayers.Shared);
 				p.PingPong = true;
 			}
 		}

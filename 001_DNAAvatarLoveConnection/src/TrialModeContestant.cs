@@ -105,7 +105,8 @@ namespace DNA.AvatarLoveConnection
         private bool onlyMouth = false;
 
         /// <summary>
-        /// Index into inGameAnimations and inGameExpressions for the animation playing on layer 1.
+        /// Index into inGameAnimations and inGameExpressions for the animation playing on the
+        /// Shared layer.
         /// </summary>
         private int animIndex = 0;
         #endregion
@@ -401,9 +402,9 @@ namespace DNA.AvatarLoveConnection
             questionScreen.BeforeDraw += new EventHandler<DrawEventArgs>(questionScreen_BeforeDraw);
             questionScreen.ProcessingPlayerInput += new EventHandler<ControllerInputEventArgs>(questionScreen_ProcessingPlayerInput);
 
-            // Layer 0 holds the sitting pose; AnimateCharacter uses layer 1 for idle gestures on
-            // top of it.
-            Animations.Play("Sitting", 0);
+            // The All layer holds the sitting pose; AnimateCharacter uses the Shared layer for idle
+            // gestures on top of it.
+            Animations.Play("Sitting", (int)AnimLayers.All);
         }
 
         
@@ -655,15 +656,15 @@ namespace DNA.AvatarLoveConnection
         }
 
         /// <summary>
-        /// Starts a new random gesture on layer 1 when none is playing or the last one has
-        /// finished.
+        /// Starts a new random gesture on the Shared layer when none is playing or the last one
+        /// has finished.
         /// </summary>
         private void AnimateCharacter()
         {
-            if (Animations[1] == null || Animations[1].Finished)
+            if (Animations[(int)AnimLayers.Shared] == null || Animations[(int)AnimLayers.Shared].Finished)
             {
                 animIndex = rand.Next(inGameAnimations.Length);
-                AnimationPlayer player = Animations.Play(inGameAnimations[animIndex], 1);
+                AnimationPlayer player = Animations.Play(inGameAnimations[animIndex], (int)AnimLayers.Shared);
                 // PingPong plays the clip forward and back, so the gesture ends in its starting
                 // pose.
                 player.PingPong = true;
