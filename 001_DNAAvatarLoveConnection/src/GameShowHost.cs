@@ -215,7 +215,7 @@ namespace DNA.AvatarLoveConnection
 		{
 			if (!introduced)
 			{
-				introduceTimer.Update(TimeSpan.FromSeconds(gameTime.ElapsedGameTime.TotalSeconds));
+				introduceTimer.Update(gameTime.ElapsedGameTime);
 				if (introduceTimer.Expired)
 				{
 					introduced = true;
@@ -232,7 +232,7 @@ namespace DNA.AvatarLoveConnection
 			}
 			if (sayPositive)
 			{
-				GameOverTimer.Update(TimeSpan.FromSeconds(gameTime.ElapsedGameTime.TotalSeconds));
+				GameOverTimer.Update(gameTime.ElapsedGameTime);
 				if (GameOverTimer.Expired)
 				{
 					sayPositive = false;
@@ -241,7 +241,7 @@ namespace DNA.AvatarLoveConnection
 			}
 			if (sayNegative)
 			{
-				GameOverTimer.Update(TimeSpan.FromSeconds(gameTime.ElapsedGameTime.TotalSeconds));
+				GameOverTimer.Update(gameTime.ElapsedGameTime);
 				if (GameOverTimer.Expired)
 				{
 					sayNegative = false;
@@ -289,7 +289,7 @@ namespace DNA.AvatarLoveConnection
 					{
 						AvatarExpression e = Expression;
 						e.Mouth = mouthLevels[rand.Next(mouthLevels.Length)].Mouth;
-						Expression = e; ;
+						Expression = e;
 						onlyMouth = false;
 					}
 					else

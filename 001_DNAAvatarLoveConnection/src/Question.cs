@@ -44,8 +44,8 @@ namespace DNA.AvatarLoveConnection
             // The height of "OK" is the line height; button icons are scaled to it, keeping
             // aspect. A 30-pixel line and a 60x60 icon give scale 0.5 and aSize 30.
             Vector2 text = Font.MeasureString("OK");
-            float scale = text.Y / (float)ControllerImages.A.Height;
-            int aSize = (int)((float)ControllerImages.A.Width * scale);
+            float scale = text.Y / ControllerImages.A.Height;
+            int aSize = (int)(ControllerImages.A.Width * scale);
 
             // The three rows share one left edge, placed so the average answer width is centred.
             float Length = Font.MeasureString(Answers[0]).X + Font.MeasureString(Answers[1]).X + Font.MeasureString(Answers[2]).X;
@@ -59,13 +59,13 @@ namespace DNA.AvatarLoveConnection
             // with Answers[0], A with Answers[1], B with Answers[2].
             DrawingTools.DrawOutlinedText(SpriteBatch, LargeFont, QuestionAsked, new Vector2(titleSafeArea.Center.X - LargeFont.MeasureString(QuestionAsked).X / 2.0f, titleSafeArea.Bottom - (text.Y * 3f + LargeFont.MeasureString("OK").Y)), Color.White, Color.Black, 1);
             SpriteBatch.Draw(ControllerImages.X, new Rectangle(left, (int)(titleSafeArea.Bottom - text.Y * 3f), aSize, (int)text.Y), Color.White);
-            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[0], new Vector2((float)left + (float)aSize, titleSafeArea.Bottom - text.Y * 3f), Color.White, Color.Black, 1);
+            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[0], new Vector2(left + aSize, titleSafeArea.Bottom - text.Y * 3f), Color.White, Color.Black, 1);
 
             SpriteBatch.Draw(ControllerImages.A, new Rectangle(left, (int)(titleSafeArea.Bottom - text.Y * 2f), aSize, (int)text.Y), Color.White);
-            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[1], new Vector2((float)left + (float)aSize, titleSafeArea.Bottom - text.Y * 2f), Color.White, Color.Black, 1);
+            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[1], new Vector2(left + aSize, titleSafeArea.Bottom - text.Y * 2f), Color.White, Color.Black, 1);
 
             SpriteBatch.Draw(ControllerImages.B, new Rectangle(left, (int)(titleSafeArea.Bottom - text.Y), aSize, (int)text.Y ), Color.White);
-            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[2], new Vector2((float)left + (float)aSize, titleSafeArea.Bottom - text.Y), Color.White, Color.Black, 1);
+            DrawingTools.DrawOutlinedText(SpriteBatch, Font, Answers[2], new Vector2(left + aSize, titleSafeArea.Bottom - text.Y), Color.White, Color.Black, 1);
 
             SpriteBatch.End();
         }

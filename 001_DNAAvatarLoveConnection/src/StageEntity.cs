@@ -107,8 +107,8 @@ namespace DNA.AvatarLoveConnection
 
 						if (param != null)
 						{
-							offScreenTarget = new RenderTarget2D(((Microsoft.Xna.Framework.Game)game).GraphicsDevice, 512, 384, false,
-						Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color, Microsoft.Xna.Framework.Graphics.DepthFormat.Depth16);
+							offScreenTarget = new RenderTarget2D(game.GraphicsDevice, 512, 384, false,
+						SurfaceFormat.Color, DepthFormat.Depth16);
 							// Binding the render target as the SCREEN mesh's diffuse texture makes
 							// whatever is drawn into offScreenTarget appear on the studio screen.
 							// With no such mesh it stays null.

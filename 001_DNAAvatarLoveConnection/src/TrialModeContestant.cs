@@ -594,7 +594,7 @@ namespace DNA.AvatarLoveConnection
         /// </summary>
         protected override void OnUpdate(GameTime gameTime)
         {
-            questionInputTimer.Update(TimeSpan.FromSeconds(gameTime.ElapsedGameTime.TotalSeconds));
+            questionInputTimer.Update(gameTime.ElapsedGameTime);
             
             // This reads soundPlaying without a null check; IsTalking is only set just after
             // soundPlaying is assigned.
