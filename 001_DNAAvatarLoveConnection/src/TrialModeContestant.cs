@@ -42,7 +42,7 @@ namespace DNA.AvatarLoveConnection
         #region Fields
         public TrialState currentState;
         private SpriteBatch SpriteBatch;
-        private SpriteFont _font;
+        private SpriteFont _largeFont;
         
         /// <summary>
         /// Lip-sync frames picked at random while talking; index 0 is the resting face used when
@@ -516,7 +516,7 @@ namespace DNA.AvatarLoveConnection
         public void AskQuestion(ScreenGroup uiGroup, MenuScreen pauseMenu, SpriteBatch spriteBatch, SpriteFont font, SpriteFont largefont)
         {
             this.SpriteBatch = spriteBatch;
-            this._font = largefont;
+            this._largeFont = largefont;
 
             //if there are questions left
             if (Questions.Count > 0)
