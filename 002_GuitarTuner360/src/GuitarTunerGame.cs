@@ -76,7 +76,7 @@ namespace GuitarTuner360
         Texture2D _tunerImage;
         Texture2D _needleImage;
         Texture2D _backGroundImage;
-        Texture2D _adScreen;
+        Texture2D _advertImage;
 
 
         #endregion
@@ -90,7 +90,7 @@ namespace GuitarTuner360
         #endregion
 
         ButtonControl startControl;
-        ButtonControl playControl;
+        ButtonControl demoControl;
         ButtonControl purchaseControl;
 
         PCMData _sampleAudio;
@@ -249,7 +249,7 @@ namespace GuitarTuner360
 
             SpriteBatch.Begin();
 
-            SpriteBatch.Draw(_adScreen, size, Color.White);
+            SpriteBatch.Draw(_advertImage, size, Color.White);
 
 
             SpriteBatch.End();
@@ -285,27 +285,26 @@ namespace GuitarTuner360
             _tunerImage = base.Content.Load<Texture2D>("Tuner");
             _needleImage = base.Content.Load<Texture2D>("Needle");
             _backGroundImage = base.Content.Load<Texture2D>("Background");
-            _adScreen = base.Content.Load<Texture2D>("Advert");
+            _advertImage = base.Content.Load<Texture2D>("Advert");
 
             _logoTexture = base.Content.Load<Texture2D>("Logo");
 
             // Fonts come from a 720 or a 1080 folder, chosen by the back-buffer height. Any height
             // other than 1080 gets the 720 fonts.
-            string NextGen = "720\\Fonts\\";
+            string fontFolder = "720\\Fonts\\";
             if (base.GraphicsDevice.PresentationParameters.BackBufferHeight == 1080)
             {
-                NextGen = "1080\\Fonts\\";
+                fontFolder = "1080\\Fonts\\";
             }
 
-            _bigFont = base.Content.Load<SpriteFont>(NextGen + "BigFont");
-            _menuFont = base.Content.Load<SpriteFont>(NextGen + "MenuFont");
-            _smallFont = base.Content.Load<SpriteFont>(NextGen + "SmallFont");
+            _bigFont = base.Content.Load<SpriteFont>(fontFolder + "BigFont");
+            _menuFont = base.Content.Load<SpriteFont>(fontFolder + "MenuFont");
+            _smallFont = base.Content.Load<SpriteFont>(fontFolder + "SmallFont");
 
 
-            // Button IDs are cast to MainMenuItems when selected, so IDs 0 to 3 must follow the
-            // enum order Play, Demo, Purchase, Exit.
+            // Button IDs are cast to MainMenuItems when selected.
             startControl = new ButtonControl("Start", _menuFont);
-            startControl.ID = 0;
+            startControl.ID = (int)MainMenuItems.Play;
             startControl.Color = Color.Yellow;
             startControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(startControl);
@@ -314,16 +313,16 @@ namespace GuitarTuner360
             _mainMenu.SelectSound = "Click";
 
 
-            playControl = new ButtonControl("Play Demo", _menuFont);
+            demoControl = new ButtonControl("Play Demo", _menuFont);
 
-            playControl.ID = 1;
-            playControl.Color = Color.Yellow;
-            playControl.SelectedColor = Color.Red;
-            _mainMenu.Controls.Add(playControl);
+            demoControl.ID = (int)MainMenuItems.Demo;
+            demoControl.Color = Color.Yellow;
+            demoControl.SelectedColor = Color.Red;
+            _mainMenu.Controls.Add(demoControl);
             
             purchaseControl = new ButtonControl("Purchase", _menuFont);
 
-            purchaseControl.ID = 2;
+            purchaseControl.ID = (int)MainMenuItems.Purchase;
             purchaseControl.Color = Color.Yellow;
             purchaseControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(purchaseControl);
@@ -333,7 +332,7 @@ namespace GuitarTuner360
             
 
             ButtonControl exitControl = new ButtonControl("Exit", _menuFont);
-            exitControl.ID = 3;
+            exitControl.ID = (int)MainMenuItems.Exit;
             exitControl.Color = Color.Yellow;
             exitControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(exitControl);
@@ -434,7 +433,7 @@ namespace GuitarTuner360
         /// Returns the first microphone that belongs to this player's headset, or null if the
         /// player is not signed in or no headset mic is found.
         /// </summary>
-        private static Microphone GetMic(Microsoft.Xna.Framework.PlayerIndex playerIndex)
+        private static Microphone GetMic(PlayerIndex playerIndex)
         {
             var sG = SignedInGamer.SignedInGamers[playerIndex];
             if (sG == null)
@@ -547,9 +546,6 @@ namespace GuitarTuner360
         {
 
             MainMenuItems item = (MainMenuItems)e.Control.ID;
-
-            // g is not used.
-            var g = SignedInGamer.SignedInGamers[_mainMenu.SelectedPlayer];
 
             switch (item)
             {
@@ -752,7 +748,7 @@ namespace GuitarTuner360
             // reachable from the menu.
             while (UIGroup.CurrentScreen != _mainMenu)
             {
-                UIGroup.PopScreen(); ;
+                UIGroup.PopScreen();
             }
         }
 
