@@ -189,6 +189,13 @@ namespace DNA.Audio.SignalProcessing.Processors
         /// </summary>
         const double MinFrequency = 40;
 
+        /// <summary>
+        /// The Hann window, the same for every analysis.
+        /// </summary>
+        static readonly double[] hann = Enumerable.Range(0, WindowSize)
+            .Select(i => 0.5 * (1 - Math.Cos(2 * Math.PI * i / (WindowSize - 1))))
+            .ToArray();
+
         readonly float[] _window = new float[WindowSize];
         int _sinceLast;
 
@@ -219,7 +226,7 @@ namespace DNA.Audio.SignalProcessing.Processors
             double[] im = new double[WindowSize];
             for (int i = 0; i < WindowSize; i++)
             {
-                re[i] = _window[i] * 0.5 * (1 - Math.Cos(2 * Math.PI * i / (WindowSize - 1)));
+                re[i] = _window[i] * hann[i];
             }
             FFT(re, im);
 
@@ -313,11 +320,11 @@ namespace DNA.Audio.SignalProcessing.Processors
             for (int length = 2; length <= n; length <<= 1)
             {
                 double angle = -2 * Math.PI / length;
-                for (int i = 0; i < n; i += length)
+                for (int k = 0; k < length / 2; k++)
                 {
-                    for (int k = 0; k < length / 2; k++)
+                    double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
+                    for (int i = 0; i < n; i += length)
                     {
-                        double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
                         int a = i + k, b = i + k + length / 2;
                         double tr = re[b] * wr - im[b] * wi, ti = re[b] * wi + im[b] * wr;
                         re[b] = re[a] - tr;
